@@ -7,7 +7,7 @@ internal static class HistoryTools
 {
     public static Task<string> UndoLastOperation(JObject args)
     {
-        return RhinoAiMCP.Mcp.RhinoThread.Run(() =>
+        return RhinoThread.Run(() =>
         {
             var doc = RhinoDoc.ActiveDoc;
             if (doc == null)
