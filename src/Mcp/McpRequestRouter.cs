@@ -24,7 +24,7 @@ namespace RhinoAiMCP.Mcp
         {
             var name = McpJsonHelpers.GetString(paramsObj, "name");
             if (string.IsNullOrWhiteSpace(name) || !McpToolRegistry.TryGet(name!, out var tool))
-                return McpToolResult.Error($"Unknown tool: '{name}'.");
+                return new { content = McpToolResult.Error($"Unknown tool: '{name}'.").Content, isError = true };
 
             var args = paramsObj?["arguments"] as JObject ?? new JObject();
 

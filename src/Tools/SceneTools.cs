@@ -28,8 +28,8 @@ internal static class SceneTools
     /// </summary>
     public static Task<string> ListObjects(JObject args)
     {
-        string? layer = McpJsonHelpers.GetString(args, "layer");
-        string? geometryType = McpJsonHelpers.GetString(args, "geometryType");
+        string? layer = McpJsonHelpers.GetString(args, "layerPath");
+        string? geometryType = McpJsonHelpers.GetString(args, "typeFilter");
 
         return RhinoThread.Run(() =>
         {
