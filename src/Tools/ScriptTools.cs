@@ -40,10 +40,7 @@ namespace RhinoAiMCP.Tools
 
             try
             {
-                var scriptOptions = ScriptOptions.Default
-                    .WithReferences(typeof(RhinoDoc).Assembly, typeof(object).Assembly);
-
-                var cs = CSharpScript.Create(script, scriptOptions);
+                var cs = CSharpScript.Create(script, ScriptExecutor.CreateOptions(), typeof(RhinoGlobals));
                 var diagnostics = cs.GetCompilation().GetDiagnostics();
                 var errors = diagnostics.Where(d => d.Severity == DiagnosticSeverity.Error).ToList();
 
