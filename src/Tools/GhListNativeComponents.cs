@@ -14,7 +14,7 @@ internal static class GhListNativeComponents
     /// </summary>
     public static Task<string> ListNativeComponents(JObject args)
     {
-        string? search = McpJsonHelpers.GetString(args, "search");
+        string? search = McpJsonHelpers.GetString(args, "filter");
 
         return RhinoThread.Run(() =>
         {
