@@ -30,8 +30,6 @@ namespace Rhino.UI
         }
 
         public override string ID => "Headless";
-        public override bool IsDesktop => true;
-        public override Eto.PlatformFeatures SupportedFeatures => 0;
     }
 
     public class HeadlessHandler : DispatchProxy

@@ -77,12 +77,12 @@ public class StartTests
     [Fact]
     public void ExampleHostReportsAnUnknownCommandAndGoesOn()
     {
+        // The host inherits this run's HOME, a temporary folder.
         var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Example.dll"))
         {
             RedirectStandardInput = true,
             RedirectStandardOutput = true,
         };
-        start.Environment["HOME"] = Environment.GetEnvironmentVariable("HOME");
         using Process host = Process.Start(start);
         host.StandardInput.Write("RhinoAIMPC\nRhinoAiMCP\nExit\nRhinoAiMCP\n");
         host.StandardInput.Close();
