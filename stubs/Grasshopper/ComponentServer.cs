@@ -8,14 +8,9 @@ namespace Grasshopper.Kernel
 {
     public class GH_AssemblyInfo
     {
-        internal GH_AssemblyInfo(string name, bool isCoreLibrary)
-        {
-            Name = name;
-            IsCoreLibrary = isCoreLibrary;
-        }
+        internal GH_AssemblyInfo(bool isCoreLibrary) { IsCoreLibrary = isCoreLibrary; }
 
         public Guid Id { get; } = Guid.NewGuid();
-        public string Name { get; }
         public bool IsCoreLibrary { get; }
     }
 
@@ -43,10 +38,9 @@ namespace Grasshopper.Kernel
         /// </summary>
         public GH_AssemblyInfo LoadLibrary(IEnumerable<Type> objectTypes, bool isCoreLibrary)
         {
-            List<Type> types = objectTypes.ToList();
-            var library = new GH_AssemblyInfo(types.FirstOrDefault()?.Assembly.GetName().Name, isCoreLibrary);
+            var library = new GH_AssemblyInfo(isCoreLibrary);
             _libraries.Add(library);
-            foreach (Type type in types)
+            foreach (Type type in objectTypes)
                 _proxies.Add(new ObjectProxy((IGH_DocumentObject)Activator.CreateInstance(type), library.Id));
             return library;
         }
