@@ -95,7 +95,7 @@ namespace RhinoAiMCP
             using (client)
             using (NetworkStream stream = client.GetStream())
             {
-                (string Method, string Path, string Body) request;
+                (string Method, string Path, string Body, string Origin, string Host) request;
                 try
                 {
                     request = await ReadHttpRequestAsync(stream);
@@ -114,6 +114,19 @@ namespace RhinoAiMCP
 
                 try
                 {
+                    // A browser page may post here across origins, and a rebound DNS name may point
+                    // here: only requests from this machine's pages and names are served.
+                    if (!IsLoopback(request.Origin) || !IsLoopback(request.Host == null ? null : "http://" + request.Host))
+                    {
+                        await WriteHttpResponseAsync(stream, 403, new
+                        {
+                            jsonrpc = "2.0",
+                            error = new { code = -32600, message = "Origin or Host not allowed." },
+                            id = (object)null
+                        });
+                        return;
+                    }
+
                     if (request.Method != "POST" || !request.Path.TrimEnd('/').Equals("/mcp", StringComparison.OrdinalIgnoreCase))
                     {
                         await WriteHttpResponseAsync(stream, 404, new
@@ -174,7 +187,7 @@ namespace RhinoAiMCP
             }
         }
 
-        private static async Task<(string Method, string Path, string Body)> ReadHttpRequestAsync(NetworkStream stream)
+        private static async Task<(string Method, string Path, string Body, string Origin, string Host)> ReadHttpRequestAsync(NetworkStream stream)
         {
             // Latin1 maps every byte to one char, so Content-Length (in bytes) matches the char count.
             var reader = new StreamReader(stream, Encoding.Latin1, detectEncodingFromByteOrderMarks: false, bufferSize: 4096, leaveOpen: true);
@@ -187,6 +200,7 @@ namespace RhinoAiMCP
             string path = firstLine.Length > 1 ? firstLine[1] : "/";
 
             int contentLength = 0;
+            string origin = null, host = null;
             string line;
             while (!string.IsNullOrEmpty(line = await reader.ReadLineAsync()))
             {
@@ -198,6 +212,10 @@ namespace RhinoAiMCP
                 string value = line.Substring(colon + 1).Trim();
                 if (string.Equals(name, "Content-Length", StringComparison.OrdinalIgnoreCase))
                     int.TryParse(value, out contentLength);
+                else if (string.Equals(name, "Origin", StringComparison.OrdinalIgnoreCase))
+                    origin = value;
+                else if (string.Equals(name, "Host", StringComparison.OrdinalIgnoreCase))
+                    host = value;
             }
 
             string body = "";
@@ -217,7 +235,13 @@ namespace RhinoAiMCP
                 body = Encoding.UTF8.GetString(Encoding.Latin1.GetBytes(builder.ToString()));
             }
 
-            return (method, path, body);
+            return (method, path, body, origin, host);
+        }
+
+        // Clients that are not browsers send no Origin; a missing header is allowed.
+        private static bool IsLoopback(string url)
+        {
+            return url == null || (Uri.TryCreate(url, UriKind.Absolute, out Uri uri) && uri.IsLoopback);
         }
 
         private static async Task WriteHttpResponseAsync(NetworkStream stream, int statusCode, object payload)
@@ -227,6 +251,7 @@ namespace RhinoAiMCP
                 200 => "OK",
                 202 => "Accepted",
                 400 => "Bad Request",
+                403 => "Forbidden",
                 404 => "Not Found",
                 500 => "Internal Server Error",
                 _ => "OK"

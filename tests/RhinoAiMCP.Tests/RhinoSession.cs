@@ -57,10 +57,12 @@ public sealed class RhinoSession : IDisposable
     /// <summary>Opens the Grasshopper editor with an empty canvas.</summary>
     public static GH_Canvas OpenCanvas() => Instances.ActiveCanvas = new GH_Canvas();
 
-    public static (int Status, string Body) Post(string body, string path = "/mcp")
+    public static (int Status, string Body) Post(string body, string path = "/mcp", string origin = null, string host = null)
     {
-        using var content = new StringContent(body, Encoding.UTF8, "application/json");
-        using HttpResponseMessage response = Http.PostAsync("http://127.0.0.1:3001" + path, content).GetAwaiter().GetResult();
+        using var request = new HttpRequestMessage(HttpMethod.Post, "http://127.0.0.1:3001" + path) { Content = new StringContent(body, Encoding.UTF8, "application/json") };
+        if (origin != null) request.Headers.Add("Origin", origin);
+        if (host != null) request.Headers.Host = host;
+        using HttpResponseMessage response = Http.Send(request);
         return ((int)response.StatusCode, response.Content.ReadAsStringAsync().GetAwaiter().GetResult());
     }
 

@@ -68,6 +68,15 @@ public class ServerTests
     }
 
     [Fact]
+    public void OnlyPagesAndNamesOfThisMachineAreServed()
+    {
+        const string ping = "{\"jsonrpc\":\"2.0\",\"id\":1,\"method\":\"ping\"}";
+        Assert.Equal(200, Post(ping, origin: "http://localhost:6274").Status);
+        Assert.Equal(403, Post(ping, origin: "https://example.com").Status);
+        Assert.Equal(403, Post(ping, host: "example.com:3001").Status);
+    }
+
+    [Fact]
     public void PromptsAreListedAndGivenAsUserMessages()
     {
         var prompts = ((JArray)Rpc("prompts/list")["result"]["prompts"]).Select(p => (string)p["name"]);
