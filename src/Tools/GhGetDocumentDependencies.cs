@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
+using Grasshopper;
 using Grasshopper.Kernel;
 
 namespace RhinoAiMCP.Tools
@@ -67,7 +68,7 @@ namespace RhinoAiMCP.Tools
                             AssemblyName = assemblyName.Name ?? "Unknown",
                             Version = assemblyName.Version?.ToString() ?? "Unknown",
                             Location = GetAssemblyLocation(assembly),
-                            IsNative = IsNativeAssembly(assemblyName.Name),
+                            IsNative = IsNativeAssembly(assemblyName.Name) || group.All(item => IsCoreLibraryObject(item.Object)),
                             Objects = group.Select(item => item.Object)
                                            .OrderBy(obj => obj.Name)
                                            .ToList()
@@ -154,6 +155,17 @@ namespace RhinoAiMCP.Tools
             // "Systemic" is not.
             return assemblyName.StartsWith("System.", StringComparison.OrdinalIgnoreCase)
                 || assemblyName.StartsWith("Microsoft.", StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// Grasshopper's bundled components (curves, maths, vectors...) live in component libraries of
+        /// their own, which the component server flags as core libraries.
+        /// </summary>
+        private static bool IsCoreLibraryObject(IGH_DocumentObject obj)
+        {
+            GH_ComponentServer server = Instances.ComponentServer;
+            IGH_ObjectProxy proxy = server?.ObjectProxies.FirstOrDefault(candidate => candidate.Guid == obj.ComponentGuid);
+            return proxy != null && server.FindAssembly(proxy.LibraryGuid)?.IsCoreLibrary == true;
         }
 
         private static string GetAssemblyLocation(Assembly assembly)

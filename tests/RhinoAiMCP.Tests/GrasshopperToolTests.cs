@@ -137,7 +137,10 @@ public class GrasshopperToolTests
         OpenCanvas().Document = native;
         Assert.Contains("Mode: native_only", ToolText("gh_get_document_dependencies"));
 
-        OpenDocument();
+        GH_Document doc = OpenDocument().Document;
+        Assert.Contains("Mode: native_only", ToolText("gh_get_document_dependencies"));
+
+        doc.AddObject(new PluginWidget(), false);
         string report = ToolText("gh_get_document_dependencies");
         Assert.Contains("Mode: external_plugins_detected", report);
         Assert.Contains("- RhinoAiMCP.Tests v", report);
