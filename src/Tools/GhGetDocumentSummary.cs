@@ -2,7 +2,6 @@ using Grasshopper;
 using Grasshopper.Kernel.Special;
 using Newtonsoft.Json.Linq;
 using RhinoAiMCP.Mcp;
-using Grasshopper;
 using Grasshopper.Kernel;
 using System.Text;
 
@@ -27,7 +26,7 @@ internal static class GhGetDocumentSummary
 
             // Null entries are dropped once here so the type filters below never see them.
             List<IGH_DocumentObject> objects = doc.Objects
-                .Where(object_ => object_ != null)
+                .Where(obj => obj != null)
                 .ToList();
 
             List<IGH_Component> components = objects
@@ -45,10 +44,10 @@ internal static class GhGetDocumentSummary
             // Counts are per object, not per message: an object with three errors adds one to
             // errorCount.
             List<IGH_ActiveObject> activeObjects = doc.ActiveObjects().ToList();
-            int warningCount = activeObjects.Count(object_ =>
-                object_.RuntimeMessageLevel == GH_RuntimeMessageLevel.Warning);
-            int errorCount = activeObjects.Count(object_ =>
-                object_.RuntimeMessageLevel == GH_RuntimeMessageLevel.Error);
+            int warningCount = activeObjects.Count(activeObject =>
+                activeObject.RuntimeMessageLevel == GH_RuntimeMessageLevel.Warning);
+            int errorCount = activeObjects.Count(activeObject =>
+                activeObject.RuntimeMessageLevel == GH_RuntimeMessageLevel.Error);
 
             // Each wire is counted once, at the receiving input of a component; wires that end on
             // a standalone parameter are not counted.
